@@ -14,6 +14,7 @@ using Hostpanel.Sdk.Plugins.Lifecycle;
 using Hostpanel.Sdk.Plugins.Payment;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
+using PaddleFailureKind = Renrelia.Hostpanel.Plugins.Paddle.Infrastructure.Exceptions.Enums.PaddleFailureKind;
 
 namespace Renrelia.Hostpanel.Plugins.Paddle.Application;
 

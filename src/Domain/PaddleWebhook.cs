@@ -19,14 +19,13 @@ namespace Renrelia.Hostpanel.Plugins.Paddle.Domain;
 /// </remarks>
 /// <param name="Type">Which of Billing's events arrived; unclassified money events stay <c>Unknown</c>.</param>
 /// <param name="OrderId">
-/// The host order id, carried on the <c>custom_data</c> of an order-flow
-/// event — null on the adjustment shape, which names orders only through
-/// <c>related_transactions</c>.
+/// The Paddle transaction the event concerns, which the host reads again:
+/// <c>data.id</c> on a transaction event, <c>data.transaction_id</c> on
+/// <c>adjustment.updated</c>.
 /// </param>
 /// <param name="AdjustmentStatus">
-/// Set on the two <c>adjustment.updated</c> shapes, null everywhere else;
-/// the handler finalises only a refund (or chargeback) reaching
-/// <c>PaddleAdjustmentStatus.Approved</c>.
+/// Set on <c>adjustment.updated</c>, null everywhere else; the handler
+/// warns of a refund reaching <c>PaddleAdjustmentStatus.Rejected</c>.
 /// </param>
 internal sealed record PaddleWebhookEvent(
     PaddleEventType Type,
