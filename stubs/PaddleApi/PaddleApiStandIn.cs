@@ -94,8 +94,7 @@ public sealed class PaddleApiStandIn(string apiKey) : HttpMessageHandler
             {
                 return (request.Method.Method, uri.AbsolutePath.Trim('/').Split('/')) switch
                 {
-                    ("GET", ["customers"]) => List(_customers.Values.Where(c =>
-                        query["email"] is not { } email || string.Equals((string?)c["email"], email, StringComparison.OrdinalIgnoreCase)), query),
+                    ("GET", ["customers"]) => List(_customers.Values.Where(c => query["email"] is not { } email || HasEmail(c, email)), query),
                     ("POST", ["customers"]) => CreateCustomer(body!),
                     ("POST", ["transactions"]) => CreateTransaction(body!),
                     ("GET", ["transactions", var id]) => Entity(Transaction(id)),
@@ -122,7 +121,7 @@ public sealed class PaddleApiStandIn(string apiKey) : HttpMessageHandler
             throw BadRequest("email is not an email address.");
         }
 
-        if (_customers.Values.Any(c => string.Equals((string?)c["email"], email, StringComparison.OrdinalIgnoreCase)))
+        if (_customers.Values.Any(c => HasEmail(c, email)))
         {
             throw new Refusal(HttpStatusCode.Conflict, "customer_already_exists", "A customer with this email exists.");
         }
@@ -239,6 +238,10 @@ public sealed class PaddleApiStandIn(string apiKey) : HttpMessageHandler
         _adjustments.Add(adjustment);
         return Entity(adjustment, HttpStatusCode.Created);
     }
+
+    /// <summary>The one rule by which an address finds a customer, and two customers clash.</summary>
+    private static bool HasEmail(JsonObject customer, string email)
+        => string.Equals((string?)customer["email"], email, StringComparison.OrdinalIgnoreCase);
 
     private JsonObject Transaction(string id)
         => _transactions.TryGetValue(id, out var transaction)
