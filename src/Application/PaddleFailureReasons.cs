@@ -21,6 +21,7 @@ internal static class PaddleFailureReasons
         PaddlePaymentErrorCode.BlockedByPolicy or
         PaddlePaymentErrorCode.Fraud => PaymentFailureReason.Suspicious,
         PaddlePaymentErrorCode.BlockedCard or
+        PaddlePaymentErrorCode.Declined or
         PaddlePaymentErrorCode.DeclinedNotRetryable => PaymentFailureReason.Declined,
         PaddlePaymentErrorCode.ExpiredCard => PaymentFailureReason.ExpiredInstrument,
         PaddlePaymentErrorCode.InvalidPaymentDetails or

@@ -42,7 +42,9 @@ public sealed class PaddlePaymentGatewayTests
         var plugin = new Plugin();
         var declined = (await PayAsync(plugin)).GatewayOrderId;
         var paid = (await PayAsync(plugin, currency: "826")).GatewayOrderId;
+        var plainDecline = (await PayAsync(plugin)).GatewayOrderId;
         plugin.Paddle.Decline(declined, "not_enough_balance");
+        plugin.Paddle.Decline(plainDecline, "declined");
 
         var pending = await plugin.Gateway.GetStatusAsync(paid, None);
         plugin.Paddle.Pay(paid);
@@ -54,6 +56,7 @@ public sealed class PaddlePaymentGatewayTests
         Assert.Equal(new GatewayPaymentStatus(GatewayPaymentState.Paid, paid, "completed", 1999, "826"), done);
         Assert.Equal((GatewayPaymentState.Pending, PaymentFailureReason.InsufficientFunds),
             (failedAttempt.State, failedAttempt.FailureReason));
+        Assert.Equal(PaymentFailureReason.Declined, (await plugin.Gateway.GetStatusAsync(plainDecline, None)).FailureReason);
         Assert.Equal((GatewayPaymentState.Failed, "entity_not_found"), (unknown.State, unknown.RawStatus));
     }
 
