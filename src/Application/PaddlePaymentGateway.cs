@@ -270,7 +270,7 @@ public sealed class PaddlePaymentGateway
         // The endpoint is built for each call, so the webhook_secret setting is read again on
         // every request.
         var endpoint = new PaddleWebhookEndpoint(
-            GetConfig("webhook_secret"), new PaddleEventReader(), _time, _logger);
+            GetConfig(PaddleConfigKeys.WebhookSecret), new PaddleEventReader(), _time, _logger);
         return await endpoint.HandleAsync(call, ct);
     }
 
@@ -310,7 +310,7 @@ public sealed class PaddlePaymentGateway
     private IPaddleApi CreateClient()
     {
         var mode = ConfiguredMode();
-        var apiKey = Require("api_key");
+        var apiKey = Require(PaddleConfigKeys.ApiKey);
 
         // A key from the wrong environment is caught here by its prefix, before any request is
         // made.
@@ -328,7 +328,7 @@ public sealed class PaddlePaymentGateway
     private PaddleMode ConfiguredMode()
     {
         // A missing mode means sandbox, so an unset value never charges live.
-        var raw = GetConfig("mode")?.Trim();
+        var raw = GetConfig(PaddleConfigKeys.Mode)?.Trim();
 
         if (string.IsNullOrEmpty(raw))
         {
@@ -369,7 +369,7 @@ public sealed class PaddlePaymentGateway
     /// </summary>
     private PaddleCurrency ConfiguredCurrency()
     {
-        var raw = GetConfig("currency");
+        var raw = GetConfig(PaddleConfigKeys.Currency);
         // A blank setting means USD.
         var alpha = string.IsNullOrWhiteSpace(raw) ? DefaultCurrency : raw.Trim();
 
@@ -383,7 +383,7 @@ public sealed class PaddlePaymentGateway
     /// </summary>
     private PaddleTaxCategory ConfiguredTaxCategory()
     {
-        var raw = GetConfig("tax_category")?.Trim();
+        var raw = GetConfig(PaddleConfigKeys.TaxCategory)?.Trim();
 
         if (string.IsNullOrEmpty(raw))
         {
