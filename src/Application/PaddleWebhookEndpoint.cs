@@ -89,7 +89,7 @@ internal sealed class PaddleWebhookEndpoint : IPluginEndpoints
         // The first header with the name wins, and only its first value is used.
         foreach (var (name, values) in call.Headers)
         {
-            if (string.Equals(name, "Paddle-Signature", StringComparison.OrdinalIgnoreCase))
+            if (string.Equals(name, PaddleWebhookSignature.HeaderName, StringComparison.OrdinalIgnoreCase))
             {
                 return values.FirstOrDefault();
             }
